@@ -82,7 +82,6 @@ namespace WP7Quavotro
             app.SongEnd += new EventHandler(CurrentApp_SongEnd);
             app.SongEndSwitch += new EventHandler(CurrentApp_SongEndSwitch);
             app.SongError += new EventHandler<ExceptionRoutedEventArgs>(CurrentApp_SongError);
-            this.CurrentPlayer.MediaEnded += new RoutedEventHandler(app.GlobalMediaElement_MediaEnded);
             this.Loaded += new RoutedEventHandler(QuavotroPlayer_Loaded);
 
             // The cache holds volume as a 0..1 fraction while the slider runs 0..100, so "0.9"
@@ -308,8 +307,12 @@ namespace WP7Quavotro
                 Dispatcher.BeginInvoke(() =>
                 {
                     CurrentPlaylist.PlaylistType = PlaylistType.FM;
-                    CurrentPlaylist.PlaylistID = NavigationContext.QueryString["fmid"];
-                    CurrentPlaylist.PlaylistName = NavigationContext.QueryString["fmname"];
+                    // A player opened from the app bar has no station in its query; the playlist keeps its own.
+                    if (NavigationContext.QueryString.ContainsKey("fmid"))
+                    {
+                        CurrentPlaylist.PlaylistID = NavigationContext.QueryString["fmid"];
+                        CurrentPlaylist.PlaylistName = NavigationContext.QueryString["fmname"];
+                    }
                     CurrentPlaylist.Songs = (sender as List<SongEntity>);
                     // A new station batch always starts from its first song.
                     CurrentPlaylistIndex = 0;

@@ -116,9 +116,6 @@ namespace WP7Quavotro.FM
             }
             this.Dispatcher.BeginInvoke(() =>
             {
-                // Rows are added only while the list is empty, so later pages from scrolling are
-                // not shown.
-                if (this.dlistbox1.Items.Count == 0)
                 {
                     for (int i = 0; i < pls.Count; i++)
                     {

@@ -114,7 +114,7 @@ namespace PhoneHost
             switch (words[0])
             {
                 case "tap":
-                    object element = page.FindName(words[1]) ?? throw new ArgumentException("no element " + words[1]);
+                    object element = Named(page, words[1]);
                     if (words.Length > 2)
                     {
                         Selector list = (Selector)element;
@@ -127,22 +127,26 @@ namespace PhoneHost
                     }
                     return ((UIElement)element).Tap;
                 case "appbar":
+                    if (page.ApplicationBar == null)
+                    {
+                        throw new ArgumentException("this page has no application bar");
+                    }
                     return ((ApplicationBarIconButton)page.ApplicationBar.Buttons[int.Parse(words[1])]).PerformClick;
                 case "pivot":
                     Pivot pivot = Shown(page).OfType<Pivot>().First();
                     int item = int.Parse(words[1]);
                     return () => pivot.SelectedIndex = item;
                 case "type":
-                    TextBox box = (TextBox)page.FindName(words[1]);
+                    TextBox box = (TextBox)Named(page, words[1]);
                     return () =>
                     {
                         box.Text = argument;
                         box.RaiseKeyUp(Key.Enter);
                     };
                 case "scroll":
-                    return ((DeferredLoadListBox)page.FindName(words[1])).ScrollToBottom;
+                    return ((DeferredLoadListBox)Named(page, words[1])).ScrollToBottom;
                 case "slide":
-                    Slider slider = (Slider)page.FindName(words[1]);
+                    Slider slider = (Slider)Named(page, words[1]);
                     double value = double.Parse(argument, CultureInfo.InvariantCulture);
                     return () => slider.Value = value;
                 case "back":
@@ -166,6 +170,16 @@ namespace PhoneHost
                     return this.Deactivate;
             }
             throw new ArgumentException("commands: tap NAME [N], appbar N, pivot N, type NAME TEXT, scroll NAME, slide NAME VALUE, back, end, fail, at SECONDS TOTAL, buffer FRACTION, deactivate, activate");
+        }
+
+        private static object Named(PhoneApplicationPage page, string name)
+        {
+            object element = page.FindName(name);
+            if (element == null)
+            {
+                throw new ArgumentException("no element " + name + " on " + page.GetType().Name);
+            }
+            return element;
         }
 
         /// <summary>
