@@ -21,8 +21,6 @@ namespace System.Windows.Media
     public enum MediaElementState
     {
         Closed,
-        Opening,
-        Buffering,
         Playing,
         Paused,
         Stopped

@@ -9,7 +9,6 @@ namespace System.Windows.Input
 {
     public enum Key
     {
-        None,
         Enter
     }
 
@@ -68,26 +67,20 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, object content)
+        public NavigationEventArgs(Uri uri)
         {
             this.Uri = uri;
-            this.Content = content;
         }
 
         public Uri Uri { get; private set; }
-
-        public object Content { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
+        public NavigationFailedEventArgs(Exception exception)
         {
-            this.Uri = uri;
             this.Exception = exception;
         }
-
-        public Uri Uri { get; private set; }
 
         public Exception Exception { get; private set; }
 

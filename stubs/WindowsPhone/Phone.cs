@@ -133,7 +133,7 @@ namespace Microsoft.Phone.Controls
             }
             catch (Exception e)
             {
-                NavigationFailedEventArgs failed = new NavigationFailedEventArgs(source, e);
+                NavigationFailedEventArgs failed = new NavigationFailedEventArgs(e);
                 if (this.NavigationFailed != null)
                 {
                     this.NavigationFailed(this, failed);
@@ -157,7 +157,7 @@ namespace Microsoft.Phone.Controls
             page.NavigationContext = new NavigationContext(values);
             this.Content = page;
             this.CurrentSource = source;
-            NavigationEventArgs args = new NavigationEventArgs(source, page);
+            NavigationEventArgs args = new NavigationEventArgs(source);
             page.NavigatedTo(args);
             if (this.Navigated != null)
             {
