@@ -56,7 +56,14 @@ namespace System.Windows.Controls
 
     public class ProgressBar : FrameworkElement
     {
-        public double Value { get; set; }
+        private double value;
+
+        // As Silverlight's RangeBase, Value stays between 0 and Maximum.
+        public double Value
+        {
+            get { return Math.Max(0, Math.Min(this.value, this.Maximum)); }
+            set { this.value = value; }
+        }
 
         public double Maximum { get; set; } = 100;
 

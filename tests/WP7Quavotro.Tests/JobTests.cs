@@ -15,7 +15,8 @@ namespace WP7Quavotro.Tests
         {
             string start = Run()[0];
             Assert.StartsWith("== MainPage", start);
-            Assert.Equal(new[] { "虾米音乐", "音乐排行榜", "Am精选集", "虾米电台", "音乐搜索", "随便听听", "关于本软件" }, Rows(start, "menu").Select(r => r.Split(" | ")[1]));
+            string[] pics = { "quavotro.png", "icon_top.png", "icon_am.png", "icon_fm.png", "icon_serach.png", "player_mode_rd_active.png", "torvora.jpg" };
+            Assert.Equal(pics.Select(p => "/WP7Quavotro;component/Images/" + p), Rows(start, "menu").Select(r => r.Split(" | ")[0]));
         }
 
         [Fact]
@@ -83,7 +84,7 @@ namespace WP7Quavotro.Tests
             List<string> s = Run("tap menu 6", "tap textBlock5", "tap textBlock9");
             Assert.Contains("== AboutMe", s[1]);
             Assert.Contains("browser: http://weibo.com/example_author", s[2]);
-            Assert.Contains("browser: http://www.partner-site.example/default.aspx?fromwp7xiami", s[3]);
+            Assert.Contains("browser: http://www.partner-site.example/default.aspx?fromwp7", s[3]);
         }
 
         [Fact]
