@@ -231,7 +231,10 @@ namespace WP7Quavotro
                 GlobalMediaElement.Volume = 0.9;
             }
             // Handlers are attached on activation as well as on launch, since a resumed app does
-            // not run Application_Launching.
+            // not run Application_Launching; an instance that was kept alive already has them, so
+            // they are removed first.
+            GlobalMediaElement.MediaEnded -= new RoutedEventHandler(GlobalMediaElement_MediaEnded);
+            GlobalMediaElement.MediaFailed -= new EventHandler<ExceptionRoutedEventArgs>(GlobalMediaElement_MediaFailed);
             GlobalMediaElement.MediaEnded += new RoutedEventHandler(GlobalMediaElement_MediaEnded);
             GlobalMediaElement.MediaFailed += new EventHandler<ExceptionRoutedEventArgs>(GlobalMediaElement_MediaFailed);
         }

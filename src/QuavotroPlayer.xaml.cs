@@ -74,7 +74,7 @@ namespace WP7Quavotro
             rect_next.Fill = nextbrush;
             rect_pre.Fill = prebrush;
             // The player is app-wide, so these handlers keep firing for whichever song the app
-            // switches to.
+            // switches to, until the back key leaves the page.
             CurrentPlayer.MediaOpened += new RoutedEventHandler(CurrentPlayer_MediaOpened);
             CurrentPlayer.BufferingProgressChanged += new RoutedEventHandler(CurrentPlayer_BufferingProgressChanged);
 
@@ -649,7 +649,8 @@ namespace WP7Quavotro
         }
 
         /// <summary>
-        /// Stops SOMA ad requests before leaving the page.
+        /// Stops SOMA ad requests and the timer, and lets go of the app-wide events, before leaving
+        /// the page for good.
         /// </summary>
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)
         {
@@ -657,6 +658,13 @@ namespace WP7Quavotro
             {
                 somaAdViewer.StopAds();
             }
+            timer.Stop();
+            CurrentPlayer.MediaOpened -= new RoutedEventHandler(CurrentPlayer_MediaOpened);
+            CurrentPlayer.BufferingProgressChanged -= new RoutedEventHandler(CurrentPlayer_BufferingProgressChanged);
+            App app = Application.Current as App;
+            app.SongEnd -= new EventHandler(CurrentApp_SongEnd);
+            app.SongEndSwitch -= new EventHandler(CurrentApp_SongEndSwitch);
+            app.SongError -= new EventHandler<ExceptionRoutedEventArgs>(CurrentApp_SongError);
             base.OnBackKeyPress(e);
            
         }

@@ -170,10 +170,13 @@ namespace WP7Quavotro
 
         /// <summary>
         /// Resets paging state before the request so that results from the new key start at page 1
-        /// in an empty list.
+        /// in an empty list; a fresh service drops a page still on its way for the old key.
         /// </summary>
         private void DoSearch()
         {
+            xs.OnSearchFin -= new EventHandler(xs_OnSearchFin);
+            xs = new QuavotroService();
+            xs.OnSearchFin += new EventHandler(xs_OnSearchFin);
             newsearch = true;
             this.deferredLoadListBox1.Items.Clear();
             currentpage = 1;

@@ -37,11 +37,17 @@ namespace WP7Quavotro.Collects
         void xs_OnGetCollectNewFin(object sender, EventArgs e)
         {
             // The service passes the page as the sender; an empty or missing page marks the list
-            // finished so no more pages are requested.
+            // finished so no more pages are requested, and hides the loading bar.
             List<PlaylistEntity> pls = sender as List<PlaylistEntity>;
             if (pls == null || pls.Count == 0)
             {
                 isover_new = true;
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    this.gloading3.Visibility = System.Windows.Visibility.Collapsed;
+                    progressBar3.IsIndeterminate = false;
+                    isbusy_new = false;
+                });
                 return;
             }
             this.Dispatcher.BeginInvoke(() =>
@@ -66,6 +72,12 @@ namespace WP7Quavotro.Collects
             if (pls == null || pls.Count == 0)
             {
                 isover_hot = true;
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    this.gloading2.Visibility = System.Windows.Visibility.Collapsed;
+                    progressBar2.IsIndeterminate = false;
+                    isbusy_hot = false;
+                });
                 return;
             }
             this.Dispatcher.BeginInvoke(() =>
@@ -88,6 +100,12 @@ namespace WP7Quavotro.Collects
             if (pls == null || pls.Count == 0)
             {
                 isover = true;
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    this.gloading.Visibility = System.Windows.Visibility.Collapsed;
+                    progressBar1.IsIndeterminate = false;
+                    isbusy = false;
+                });
                 return;
             }
             this.Dispatcher.BeginInvoke(() =>
@@ -144,8 +162,7 @@ namespace WP7Quavotro.Collects
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity pl = e.AddedItems[0] as PlaylistEntity;
-                // The playlist name is joined into the query text without encoding.
-                this.NavigationService.Navigate(new Uri("/Collects/CollectList.xaml?pid=" + pl.PlaylistID + "&name=" + pl.PlaylistName, UriKind.RelativeOrAbsolute));
+                this.NavigationService.Navigate(new Uri("/Collects/CollectList.xaml?pid=" + pl.PlaylistID + "&name=" + Uri.EscapeDataString(pl.PlaylistName), UriKind.RelativeOrAbsolute));
             }
         }
 
@@ -172,7 +189,7 @@ namespace WP7Quavotro.Collects
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity pl = e.AddedItems[0] as PlaylistEntity;
-                this.NavigationService.Navigate(new Uri("/Collects/CollectList.xaml?pid=" + pl.PlaylistID + "&name=" + pl.PlaylistName, UriKind.RelativeOrAbsolute));
+                this.NavigationService.Navigate(new Uri("/Collects/CollectList.xaml?pid=" + pl.PlaylistID + "&name=" + Uri.EscapeDataString(pl.PlaylistName), UriKind.RelativeOrAbsolute));
             }
         }
 
@@ -195,7 +212,7 @@ namespace WP7Quavotro.Collects
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity pl = e.AddedItems[0] as PlaylistEntity;
-                this.NavigationService.Navigate(new Uri("/Collects/CollectList.xaml?pid=" + pl.PlaylistID + "&name=" + pl.PlaylistName, UriKind.RelativeOrAbsolute));
+                this.NavigationService.Navigate(new Uri("/Collects/CollectList.xaml?pid=" + pl.PlaylistID + "&name=" + Uri.EscapeDataString(pl.PlaylistName), UriKind.RelativeOrAbsolute));
             }
         }
 

@@ -78,8 +78,8 @@ namespace WP7Quavotro.FM
         }
 
         /// <summary>
-        /// An empty or failed page ends paging for the popular tab but leaves isbusy_hot set and
-        /// the progress bar showing.
+        /// An empty or failed page ends paging for the popular tab, clears isbusy_hot and hides
+        /// the progress bar.
         /// </summary>
         void xs_OnGetFMHotFin(object sender, EventArgs e)
         {
@@ -87,6 +87,12 @@ namespace WP7Quavotro.FM
             if (pls == null || pls.Count == 0)
             {
                 this.isover_hot = true;
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    this.gloading2.Visibility = Visibility.Collapsed;
+                    progressBar2.IsIndeterminate = false;
+                    isbusy_hot = false;
+                });
                 return;
             }
             this.Dispatcher.BeginInvoke(() =>
@@ -112,6 +118,12 @@ namespace WP7Quavotro.FM
             if (pls == null || pls.Count == 0)
             {
                 this.isover = true;
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    this.gloading.Visibility = Visibility.Collapsed;
+                    progressBar1.IsIndeterminate = false;
+                    isbusy = false;
+                });
                 return;
             }
             this.Dispatcher.BeginInvoke(() =>
@@ -138,7 +150,7 @@ namespace WP7Quavotro.FM
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity pe = e.AddedItems[0] as PlaylistEntity;
-                this.NavigationService.Navigate(new Uri("/QuavotroPlayer.xaml?action=playfm&fmid=" + pe.PlaylistID + "&fmname=" + pe.PlaylistName, UriKind.Relative));
+                this.NavigationService.Navigate(new Uri("/QuavotroPlayer.xaml?action=playfm&fmid=" + pe.PlaylistID + "&fmname=" + Uri.EscapeDataString(pe.PlaylistName), UriKind.Relative));
             }
         }
 
@@ -168,7 +180,7 @@ namespace WP7Quavotro.FM
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity pe = e.AddedItems[0] as PlaylistEntity;
-                this.NavigationService.Navigate(new Uri("/QuavotroPlayer.xaml?action=playfm&fmid=" + pe.PlaylistID + "&fmname=" + pe.PlaylistName, UriKind.Relative));
+                this.NavigationService.Navigate(new Uri("/QuavotroPlayer.xaml?action=playfm&fmid=" + pe.PlaylistID + "&fmname=" + Uri.EscapeDataString(pe.PlaylistName), UriKind.Relative));
             }
         }
 

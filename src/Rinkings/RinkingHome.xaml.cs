@@ -97,7 +97,7 @@ namespace WP7Quavotro.Rinkings
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity p = e.AddedItems[0] as PlaylistEntity;
-                NavigationService.Navigate(new Uri("/Rinkings/RinkingList.xaml?pid=" + p.PlaylistID + "&name=" + p.PlaylistName, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Rinkings/RinkingList.xaml?pid=" + p.PlaylistID + "&name=" + Uri.EscapeDataString(p.PlaylistName), UriKind.Relative));
             }
         }
 
@@ -106,7 +106,7 @@ namespace WP7Quavotro.Rinkings
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity p = e.AddedItems[0] as PlaylistEntity;
-                NavigationService.Navigate(new Uri("/Rinkings/RinkingList.xaml?pid=" + p.PlaylistID + "&name=" + p.PlaylistName, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Rinkings/RinkingList.xaml?pid=" + p.PlaylistID + "&name=" + Uri.EscapeDataString(p.PlaylistName), UriKind.Relative));
             }
         }
 
@@ -115,7 +115,7 @@ namespace WP7Quavotro.Rinkings
             if (e.AddedItems.Count > 0)
             {
                 PlaylistEntity p = e.AddedItems[0] as PlaylistEntity;
-                NavigationService.Navigate(new Uri("/Rinkings/RinkingList.xaml?pid=" + p.PlaylistID + "&name=" + p.PlaylistName, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Rinkings/RinkingList.xaml?pid=" + p.PlaylistID + "&name=" + Uri.EscapeDataString(p.PlaylistName), UriKind.Relative));
             }
         }
 

@@ -52,7 +52,10 @@ namespace WP7Quavotro.Tests
 
         [Theory]
         [InlineData("tap menu 2", "dlistbox1", 25)]
+        [InlineData("tap menu 2\npivot 1", "dlistbox2", 25)]
+        [InlineData("tap menu 2\npivot 2", "dlistbox3", 25)]
         [InlineData("tap menu 3", "dlistbox1", 12)]
+        [InlineData("tap menu 3\npivot 1", "dlistbox2", 12)]
         [InlineData("tap menu 4\ntype tbkey 林一", "deferredLoadListBox1", 12)]
         public void PagingAppendsEachPageAndStopsAtTheEmptyOne(string open, string list, int total)
         {
@@ -60,6 +63,7 @@ namespace WP7Quavotro.Tests
             List<string> rows = Rows(s.Last(), list);
             Assert.Equal(total, rows.Count);
             Assert.Equal(total, rows.Distinct().Count());
+            Assert.DoesNotContain(": busy", s.Last());
         }
 
         [Fact]
