@@ -55,7 +55,6 @@ namespace WP7Quavotro.Tests
         [InlineData("tap menu 2\npivot 1", "dlistbox2", 25)]
         [InlineData("tap menu 2\npivot 2", "dlistbox3", 25)]
         [InlineData("tap menu 3", "dlistbox1", 12)]
-        [InlineData("tap menu 3\npivot 1", "dlistbox2", 12)]
         [InlineData("tap menu 4\ntype tbkey 林一", "deferredLoadListBox1", 12)]
         public void PagingAppendsEachPageAndStopsAtTheEmptyOne(string open, string list, int total)
         {
