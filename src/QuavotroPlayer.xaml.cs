@@ -129,7 +129,7 @@ namespace WP7Quavotro
         /// </summary>
         void CurrentApp_SongEndSwitch(object sender, EventArgs e)
         {
-            #region aaaa
+            #region ads
 
             if (isNormal)
             {
@@ -351,8 +351,7 @@ namespace WP7Quavotro
                 try
                 {
                     textBlock1.Text = string.Format("{0:00}:{1:00}", CurrentPlayer.Position.Minutes, CurrentPlayer.Position.Seconds);
-                    double psgress = (CurrentPlayer.Position.TotalSeconds / this.timeDuration.TotalSeconds) * 100;
-                    progressBar1.Value = psgress;
+                    progressBar1.Value = (CurrentPlayer.Position.TotalSeconds / this.timeDuration.TotalSeconds) * 100;
                 }
                 catch { }
             }
@@ -514,7 +513,7 @@ namespace WP7Quavotro
         private void rect_next_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
             PlayNext();
-            #region aaaa
+            #region ads
 
             // Same banner rotation as at song end, but AdMob is picked for 71 of every 100 draws
             // (0..70).
