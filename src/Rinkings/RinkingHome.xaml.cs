@@ -89,8 +89,8 @@ namespace WP7Quavotro.Rinkings
         }
 
         /// <summary>
-        /// Opens the chosen playlist; the name is appended to the query string unencoded, so
-        /// characters such as '&amp;' in it end up in the URI as they are.
+        /// Opens the chosen playlist; the name is escaped, so characters such as '&amp;' in it
+        /// stay part of the name.
         /// </summary>
         private void dlistbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
